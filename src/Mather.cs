@@ -101,39 +101,39 @@ namespace TorvoTro.OFE
 
         #region Trignometry
         /// <summary>
-        /// Gets the measure of the largest angle in a right triangle from the length of the three sides.
+        /// Gets the measure of the largest angle in a right triangle from the length of the three sides, in radians.
         /// </summary>
-        public static float Acos(float value) { return RadiansToRevolutions((float)Math.Acos((double)RevolutionsToRadians(value))); }
+        public static float Acos(float value) { return (float)Math.Acos((double)value); }
 
         /// <summary>
-        /// Gets the measure of the smallest angle in a right triangle from the length of the three sides.
+        /// Gets the measure of the smallest angle in a right triangle from the length of the three sides, in radians.
         /// </summary>
-        public static float Asin(float value) { return RadiansToRevolutions((float)Math.Asin((double)RevolutionsToRadians(value))); }
+        public static float Asin(float value) { return (float)Math.Asin((double)value); }
 
         /// <summary>
-        /// Gets the angle from the length of two sides.
+        /// Gets the angle, in radians, from the length of two sides.
         /// </summary>
-        public static float Atan(float value) { return RadiansToRevolutions((float)Math.Atan((double)RevolutionsToRadians(value))); }
+        public static float Atan(float value) { return (float)Math.Atan((double)value); }
 
         /// <summary>
-        /// Gets the angle from a point's position going *forward* (point1), and a circle's position (point2)
+        /// Gets the angle, in radians, from a point's position going *forward* (point1), and a circle's position (point2)
         /// </summary>
-        public static float Atan2(float value1, float value2) { return RadiansToRevolutions((float)Math.Atan2((double)RevolutionsToRadians(value1), (double)RevolutionsToRadians(value2))); }
+        public static float Atan2(float value1, float value2) { return (float)Math.Atan2((double)value1, (double)value2); }
 
         /// <summary>
-        /// Returns the cosine (adjacent-over-hypotenuse) of an angle.
+        /// Returns the cosine (adjacent-over-hypotenuse) of an angle in radians.
         /// </summary>
-        public static float Cos(float angle) { return RadiansToRevolutions((float)Math.Cos((double)RevolutionsToRadians(angle))); }
+        public static float Cos(float angle) { return (float)Math.Cos((double)angle); }
 
         /// <summary>
-        /// Returns the sine (opposite-over-hypotenuse) of an angle.
+        /// Returns the sine (opposite-over-hypotenuse) of an angle in radians.
         /// </summary>
-        public static float Sin(float angle) { return RadiansToRevolutions((float)Math.Sin((double)RevolutionsToRadians(angle))); }
+        public static float Sin(float angle) { return (float)Math.Sin((double)angle); }
 
         /// <summary>
-        /// Returns the tangent (opposite-over-adjacent) of an angle.
+        /// Returns the tangent (opposite-over-adjacent) of an angle in radians.
         /// </summary>
-        public static float Tan(float angle) { return RadiansToRevolutions((float)Math.Tan((double)RevolutionsToRadians(angle))); }
+        public static float Tan(float angle) { return (float)Math.Tan((double)angle); }
         #endregion
 
         #region Other Maths Junk

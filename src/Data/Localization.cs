@@ -21,11 +21,11 @@ namespace TorvoTro.OFE.Data
             // For example, "generic/credits" in German becomes .../text/de/generic/credits.
             string localizedDir = Path.Combine(Core.Directory, BaseFolder, Language.Set.ISOCode.ToLowerInvariant(), file);
             string defaultDir = Path.Combine(Core.Directory, BaseFolder, Language.Default.ISOCode.ToLowerInvariant(), file);
-            // The set language's path is used only when the name has no extension and no bare file
-            // exists at that path. In every other case the default language's path is loaded.
+            // The set language's path is used when the name has no extension, no bare file exists
+            // there and one with an OFEdata extension does. Otherwise the default language's is loaded.
             if (!Path.HasExtension(localizedDir) && !File.Exists(localizedDir))
                 foreach (string ext in OFEdata.Extensions)
-                    if (File.Exists(Path.Combine(localizedDir, ext)))
+                    if (File.Exists(localizedDir + ext))
                     {
                         Load(localizedDir);
                         return;
@@ -51,7 +51,7 @@ namespace TorvoTro.OFE.Data
             // started with LoadInBackground, so loc is returned before its data is filled in.
             if (!Path.HasExtension(localizedDir) && !File.Exists(localizedDir))
                 foreach (string ext in OFEdata.Extensions)
-                    if (File.Exists(Path.Combine(localizedDir, ext)))
+                    if (File.Exists(localizedDir + ext))
                     {
                         loc.LoadInBackground(localizedDir);
                         return loc;

@@ -151,7 +151,7 @@ namespace TorvoTro.OFE.Graphics
 
         private static void createCurtain(Color color)
         {
-            curtain = Shape.Box(Stage.System, color: color, depth: .1f, left: Stage.System.Left, top: Stage.System.Top, right: Stage.System.Right, bottom: Stage.System.Bottom);
+            curtain = Shape.Box(Stage.System, 1, color, null, 0, .1f, Stage.System.Left, Stage.System.Top, Stage.System.Right, Stage.System.Bottom);
         }
 
         private static void resetCurtain()

@@ -614,10 +614,10 @@ namespace TorvoTro.OFE.Input
                     switch (AxisToCheck)
                     {
                         case Axis.X:
-                            // nothing yet
+                            returnValue = AxisMagnitude(2);
                             break;
                         case Axis.Y:
-                            // nothing yet
+                            returnValue = AxisMagnitude(3) * -1;
                             break;
                     }
                     break;
@@ -804,13 +804,14 @@ namespace TorvoTro.OFE.Input
             {
                 if (RumbleLength > 0 && RumbleEnabled)
                 {
-                    
+                    GamePad.SetVibration(index - 1, LowMotor, HighMotor);
                 }
                 else
                 {
                     // With rumble disabled, any pending length is dropped instead of being kept
-                    // for later.
+                    // for later. The motors stop once the rumble has ended or been disabled.
                     RumbleLength = 0;
+                    GamePad.SetVibration(index - 1, 0, 0);
                 }
                 // The timer drops once per update by 1 / Core.SetLPS. The clamp keeps it from
                 // going below zero, and rounding to three decimals keeps float drift from leaving

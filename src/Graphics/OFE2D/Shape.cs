@@ -1,6 +1,5 @@
 using System;
 using TorvoTro.OFE.Audio;
-using TorvoTro.OFE.Storage;
 
 namespace TorvoTro.OFE.Graphics.OFE2D
 {

@@ -33,7 +33,7 @@ namespace TorvoTro.OFE.Graphics.OFE2D
 		/// </summary>
 		private Coord origin = new Coord(Display.Center.X, Display.Center.Y);
 		
-		///<summary>Create a new stage which you can draw things on. Low priority stages are drawn under stages with larger priorities.</summary>
+		///<summary>Create a new stage which you can draw things on. Stages with larger priorities are drawn under those with lower priorities.</summary>
 		public Stage(float priority)
 		{
 			Init(priority);

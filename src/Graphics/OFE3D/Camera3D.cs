@@ -45,9 +45,9 @@ namespace TorvoTro.OFE.Graphics.OFE3D
             depth *= (Far - Near);
 
             // Width / 2 is integer division, so odd widths lose half a pixel; at the left edge the
-            // factor is 1 and at the centre 0.
-            float x = (Mather.Tan(Mather.RevolutionsToRadians(FieldOfView * .5f)) * (1 - ((float)coordinate.X / (Display.Width / 2))) * Display.AspectRatio);
-            float y = (Mather.Tan(Mather.RevolutionsToRadians(FieldOfView * .5f)) * (1 - ((float)coordinate.Y / (Display.Height / 2))));
+            // factor is -1 and at the centre 0.
+            float x = (Mather.Tan(Mather.DegreesToRadians(FieldOfView * .5f)) * (((float)coordinate.X / (Display.Width / 2)) - 1) * Display.AspectRatio);
+            float y = (Mather.Tan(Mather.DegreesToRadians(FieldOfView * .5f)) * (1 - ((float)coordinate.Y / (Display.Height / 2))));
 
             Vector screen = new Vector(x * depth, y * depth, depth * -1);
 

@@ -181,13 +181,9 @@ namespace TorvoTro.OFE.Graphics.OFE3D
             Face(entity.Position);
         }
 
-        /// <summary>
-        /// Yaw is in revolutions, yet 90 is subtracted here while LookAt subtracts a quarter
-        /// revolution, so the two give different yaws for the same point.
-        /// </summary>
         public void Face(Vector point)
         {
-            Yaw = Mather.RadiansToRevolutions(Mather.Atan2(point.Y - Y, point.X - X)) - 90;
+            Yaw = Mather.RadiansToRevolutions(Mather.Atan2(point.Y - Y, point.X - X)) - .25f;
         }
 
         public void FaceByCamera(float angle)

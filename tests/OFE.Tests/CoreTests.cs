@@ -1,0 +1,72 @@
+using System;
+using OpenTK;
+using Xunit;
+
+namespace TorvoTro.OFE.Tests
+{
+	public class CoreTests
+	{
+		class CountingState : GameState
+		{
+			public int Setups, Updates, Closes;
+			protected override void Setup() { Setups++; }
+			protected override void Close() { Closes++; }
+			public override void Update()
+			{
+				if (++Updates == 5) Core.Shutdown();
+			}
+		}
+
+		[Fact]
+		public void RunSetsUpTheFirstStateStepsDrawsAndShutsDown()
+		{
+			var state = new CountingState();
+			DateTime before = Core.lastUpdate;
+			Core.Run(state);
+			Assert.Equal(1, state.Setups);
+			Assert.Same(state, GameState.Current);
+			Assert.Equal(5, state.Updates);
+			Assert.True(Core.lastUpdate > before, "no frame was drawn");
+			Assert.True(Core.IsShuttingDown);
+		}
+
+		[Fact]
+		public void SetClosesTheOldStateAndSetsUpTheNew()
+		{
+			var first = new CountingState();
+			var second = new CountingState();
+			first.Set();
+			second.Set();
+			Assert.Equal(1, first.Closes);
+			Assert.Equal(1, second.Setups);
+			Assert.Same(second, GameState.Current);
+			Assert.Same(first, GameState.Previous);
+		}
+
+		[Fact]
+		public void ResizeRaisesSmallSidesAndKeepsALockedRatio()
+		{
+			Engine.Run(step =>
+			{
+				var window = Core.glWindow;
+				switch (step)
+				{
+					case 1: window.ClientSize = new System.Drawing.Size(50, 50); break;
+					case 20:
+						Assert.Equal(105, window.Width);
+						Assert.Equal(100, window.Height);
+						Display.LockedAspectRatio = 2;
+						Display.AspectRatioIsLocked = true;
+						window.ClientSize = new System.Drawing.Size(300, 200);
+						break;
+					case 40:
+						Display.AspectRatioIsLocked = false;
+						Assert.Equal(400, window.Width);
+						Assert.Equal(200, window.Height);
+						return true;
+				}
+				return false;
+			});
+		}
+	}
+}
