@@ -50,6 +50,9 @@ namespace TorvoTro.OFE
 		{
 			firstState = first;
 			IsShuttingDown = false;
+			// Disposing the toolkit stops OpenTK's input thread, which would otherwise keep the
+			// process from exiting.
+			using (OpenTK.Toolkit.Init())
 			using (glWindow = new GLCore())
 			{
 				glWindow.Run(SetLPS);

@@ -12,12 +12,16 @@ namespace TorvoTro.OFE.Input
 		/// <summary>
 		/// The window's mouse.
 		/// </summary>
-		public static Mouse Default = new Mouse();
+		public static Mouse Default { get; } = new Mouse();
 
 		/// <summary>
-		/// The pointer's position in window pixels, from the top left, as of the last logic step.
+		/// The pointer's distance from the window's left edge in pixels, as of the last logic step.
 		/// </summary>
 		public int X { get; private set; }
+
+		/// <summary>
+		/// The pointer's distance from the window's top edge in pixels, as of the last logic step.
+		/// </summary>
 		public int Y { get; private set; }
 
 		/// <summary>

@@ -36,7 +36,7 @@ namespace TorvoTro.OFE.Tests
 			object driver = typeof(GameWindow).GetField("LegacyJoystick", Hidden).GetValue(Core.glWindow);
 			var list = (List<JoystickDevice>)driver.GetType().GetField("joysticks", Hidden).GetValue(driver);
 			var pad = (JoystickDevice)System.Activator.CreateInstance(driver.GetType().GetNestedType("LegacyJoystickDevice", Hidden),
-				Hidden, null, new object[] { i, 8, 12 }, null);
+				Hidden | BindingFlags.Public, null, new object[] { i, 8, 12 }, null);
 			pad.GetType().GetProperty("Description").SetValue(pad, list[i].Description);
 			list[i] = pad;
 			return pad;
