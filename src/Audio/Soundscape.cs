@@ -11,16 +11,16 @@ namespace TorvoTro.OFE.Audio
 		/// <summary>
 		/// The sounds in this soundscape.
 		/// </summary>
-		internal List<SFX> Sounds = new List<SFX>();
+		internal List<SFX> sounds = new List<SFX>();
 
 		public void AddSound(SFX sound)
 		{
-			Sounds.Add(sound);
+			sounds.Add(sound);
 		}
 
 		public void RemoveSound(SFX sound)
 		{
-			Sounds.Remove(sound);
+			sounds.Remove(sound);
 		}
 	}
 }

@@ -391,10 +391,10 @@ namespace TorvoTro.OFE.Audio
 				myAudio = newAudio;
 
 				// When looped, the reader seeks to LoopPoint so the next refill continues from
-				// there. When not looped, null is returned in place of this partial clip.
+				// there. When not looped, the partial clip plays and null follows it.
 				if (IsLooped)
 					vorbisReader.DecodedTime = LoopPoint;
-				else
+				else if (samplesRead == 0)
 					return null;
 			}
 
