@@ -53,8 +53,8 @@ namespace TorvoTro.OFE.Data
 		public bool BoolName { get { return toBool(Name); } }
 
 		private static int toInt(string s) { int v; int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out v); return v; }
-		private static float toFloat(string s) { float v; float.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v); return v; }
-		private static double toDouble(string s) { double v; double.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v); return v; }
+		private static float toFloat(string s) { float v; float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v); return v; }
+		private static double toDouble(string s) { double v; double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v); return v; }
 		private static decimal toDecimal(string s) { decimal v; decimal.TryParse(s, NumberStyles.Number, CultureInfo.InvariantCulture, out v); return v; }
 		private static bool toBool(string s) { bool v; bool.TryParse(s, out v); return v; }
 #endregion

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Reflection;
 using System.IO;
 using System.Collections;
+using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace TorvoTro.OFE.Data
 {
@@ -116,7 +118,7 @@ namespace TorvoTro.OFE.Data
                                     if (Attribute.IsDefined(t, typeof(OFEdataSerialize)))
                                         serializeObject(writer, string.Empty, v, indent + 1);
                                     else
-                                        writer.WriteLine(padding(indent + 1) + v.ToString());
+                                        writer.WriteLine(padding(indent + 1) + plain(v));
                                 }
 
                                 writer.WriteLine(padding(indent) + "}");
@@ -134,13 +136,12 @@ namespace TorvoTro.OFE.Data
                                     if (property.GetValue(o, null) != null)
                                     {
                                         // Types marked OFEdataSerialize become nested blocks.
-                                        // Anything else is written as "name: value", using
-                                        // ToString.
+                                        // Anything else is written as "name: value".
                                         if (Attribute.IsDefined(property.GetValue(o, null).GetType(), typeof(OFEdataSerialize)))
                                             serializeObject(writer, property.Name, property.GetValue(o, null), indent);
                                         else
                                         {
-                                            val = property.GetValue(o, null).ToString();
+                                            val = plain(property.GetValue(o, null));
                                             writer.WriteLine(padding(indent) + name + ": " + val);
                                         }
                                     }
@@ -164,7 +165,7 @@ namespace TorvoTro.OFE.Data
                                     if (Attribute.IsDefined(t, typeof(OFEdataSerialize)))
                                         serializeObject(writer, string.Empty, v, indent + 1);
                                     else
-                                        writer.WriteLine(padding(indent + 1) + v.ToString());
+                                        writer.WriteLine(padding(indent + 1) + plain(v));
                                 }
 
                                 writer.WriteLine(padding(indent) + "}");
@@ -177,7 +178,7 @@ namespace TorvoTro.OFE.Data
                                         serializeObject(writer, field.Name, field.GetValue(o), indent);
                                     else
                                     {
-                                        val = field.GetValue(o).ToString();
+                                        val = plain(field.GetValue(o));
                                         writer.WriteLine(padding(indent) + name + ": " + val);
                                     }
                                 }
@@ -347,6 +348,16 @@ namespace TorvoTro.OFE.Data
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// A plain value as the parser reads it back: in the invariant culture, an empty string as
+        /// an empty literal, and a backslash before each character that is syntax to the parser.
+        /// </summary>
+        private static string plain(object value)
+        {
+            string text = Convert.ToString(value, CultureInfo.InvariantCulture);
+            return text == string.Empty ? "<>" : Regex.Replace(text, @"[\\#{}|<>:]", @"\$0");
         }
 
         private string padding(int indent)

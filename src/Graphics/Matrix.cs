@@ -116,7 +116,8 @@ namespace TorvoTro.OFE.Graphics
 		}
 
 		/// <summary>
-		/// The matrix that undoes this one. Throws InvalidOperationException if it has no inverse.
+		/// The matrix that undoes this one. A matrix with no inverse comes back unchanged, or OpenTK
+		/// throws InvalidOperationException for it.
 		/// </summary>
 		public static Matrix Invert(Matrix matrix)
 		{

@@ -85,6 +85,7 @@ namespace TorvoTro.OFE.Tests
 			var bad = t.GetNode("Bad");
 			Assert.Equal(0, bad.IntValue);
 			Assert.Equal(0f, bad.FloatValue);
+			Assert.Equal(0f, new DataTree { Value = "2,5" }.FloatValue);
 			Assert.False(bad.BoolValue);
 			Assert.Equal(-7, t.Children[1].IntName);
 			Assert.Equal(-7.0, t.Children[1].DoubleName);
@@ -156,18 +157,22 @@ namespace TorvoTro.OFE.Tests
 		[Fact]
 		public void SerializerRoundTripsPublicMembers()
 		{
-			var o = new Thing { Name = "Hello world", Count = 7, F = 1.5f, D = 2.25, M = 3.5m, L = 1L << 40, B = true, K = Kind.B,
-				Nums = { 1, 2 }, Words = new List<string> { "a", "b" }, Inner = new Part { N = 5, S = "in" },
+			const string syntax = "Ann #1 {x} | <y> : \\ z";
+			var o = new Thing { Name = "", Count = 7, F = 1.5f, D = 2.25, M = 3.5m, L = 1L << 40, B = true, K = Kind.B,
+				Nums = { 1, 2 }, Words = new List<string> { "a", syntax }, Inner = new Part { N = 5, S = syntax },
 				Parts = { new Part { N = 1, S = "p1" }, new Part { N = 2 } }, Ignored = 9, NotSerialized = 8 };
 			var s = new OFEdataSerializer(typeof(Thing));
 			var ms = new MemoryStream();
-			s.Serialize(ms, o);
+			var culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try { s.Serialize(ms, o); }
+			finally { Thread.CurrentThread.CurrentCulture = culture; }
 			ms.Position = 0;
 			var r = (Thing)s.Deserialize(ms);
-			Assert.Equal("Hello world 7 1.5 2.25 3.5 1099511627776 True B", string.Join(" ", r.Name, r.Count, r.F, r.D, r.M, r.L, r.B, r.K));
+			Assert.Equal(new object[] { "", 7, 1.5f, 2.25, 3.5m, 1L << 40, true, Kind.B }, new object[] { r.Name, r.Count, r.F, r.D, r.M, r.L, r.B, r.K });
 			Assert.Equal(new[] { 1, 2 }, r.Nums);
-			Assert.Equal(new[] { "a", "b" }, r.Words);
-			Assert.Equal("5 in", r.Inner.N + " " + r.Inner.S);
+			Assert.Equal(new[] { "a", syntax }, r.Words);
+			Assert.Equal("5 " + syntax, r.Inner.N + " " + r.Inner.S);
 			Assert.Equal("1 p1 2", r.Parts[0].N + " " + r.Parts[0].S + " " + r.Parts[1].N);
 			Assert.Equal(0, r.Ignored);
 			Assert.Equal(0, r.NotSerialized);
