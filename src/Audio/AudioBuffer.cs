@@ -95,7 +95,8 @@ namespace TorvoTro.OFE.Audio
 		{
 			lock(Sound.threadLock)
 			{
-				if(Channel != null)
+				// A channel given by Channel.AttachToFree has no AL buffers yet: it starts here.
+				if(Channel != null && alBuffers != null)
 				{
 					if(isPaused) AL.SourcePlay(Channel.alSource);
 					isPaused = false;
@@ -104,7 +105,7 @@ namespace TorvoTro.OFE.Audio
 
 				// Channel checks the AL error state right after making a source.
 				Sound.LogErrors();
-				if(Channel.AttachToFree(this) == null) return;
+				if(Channel == null && Channel.AttachToFree(this) == null) return;
 
 				alBuffers = AL.GenBuffers(bufferCount);
 				freeBuffers.AddRange(alBuffers);
@@ -200,7 +201,8 @@ namespace TorvoTro.OFE.Audio
 				AL.SourceStop(source);
 				AL.Source(source, ALSourcei.Buffer, 0);
 				AL.DeleteSource(source);
-				AL.DeleteBuffers(alBuffers);
+				if(alBuffers != null) AL.DeleteBuffers(alBuffers);
+				alBuffers = null;
 				// Its source is gone: the channel's finalizer must not delete a later source that
 				// gets the same name.
 				GC.SuppressFinalize(Channel);

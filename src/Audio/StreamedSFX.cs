@@ -156,6 +156,7 @@ namespace TorvoTro.OFE.Audio
 					Debug.LogFailure("The audio file " + PathAndFilename + ".ogg does not exist!");
 					isLoaded = true;
 					fileWasBad = true;
+					isQueued = false;
 					return;
 				}
 				
@@ -176,6 +177,7 @@ namespace TorvoTro.OFE.Audio
 						HadError = true;
 						fileWasBad = true;
 						isLoaded = true;
+						isQueued = false;
 						return;
 					}
 				}
@@ -187,8 +189,9 @@ namespace TorvoTro.OFE.Audio
 					try
 					{
 						// Applies the position asked for by PlayFrom before the load finished. It
-						// is zero if none was asked for.
-						vorbisReader.DecodedTime = queuedFrom;
+						// is zero if none was asked for, where a new reader already is.
+						if (vorbisReader.DecodedTime != queuedFrom)
+							vorbisReader.DecodedTime = queuedFrom;
 					}
 					catch
 					{
@@ -331,7 +334,8 @@ namespace TorvoTro.OFE.Audio
 					
 					try
 					{
-						vorbisReader.DecodedTime = TimeSpan.Zero;
+						if (vorbisReader.DecodedTime != TimeSpan.Zero)
+							vorbisReader.DecodedTime = TimeSpan.Zero;
 					}
 					catch
 					{

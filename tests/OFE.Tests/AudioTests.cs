@@ -102,6 +102,11 @@ namespace TorvoTro.OFE.Tests
 			wav("b", 2, 8, 660, 0.2);
 			var gate = new Gate();
 			SFX a = null, b = null;
+			var attached = new AudioBuffer(2, 44100, AudioFormat.Mono16);
+			var clip = new AudioClip(8820);
+			for (int i = 0; i < clip.Length; i++) clip[i] = 0.5f * (float)Math.Sin(2 * Math.PI * 880 * i / 44100);
+			attached.QueueClip(clip);
+			attached.IsLooped = true;
 			Engine.Run(n =>
 			{
 				if (n == 0)
@@ -117,11 +122,15 @@ namespace TorvoTro.OFE.Tests
 				{
 					Assert.False(a.IsPlayingOrQueued);
 					b.PlayLooped();
+					// A buffer given its channel first plays from its start too.
+					Assert.NotNull(Channel.AttachToFree(attached));
+					attached.Play();
 				}
 				if (n == 120)
 				{
 					Assert.True(b.IsPlaying);
 					b.Stop();
+					attached.Stop();
 				}
 				return n == 150;
 			});
@@ -129,6 +138,7 @@ namespace TorvoTro.OFE.Tests
 			float[] s = output(out rate);
 			Assert.InRange(seconds(s, rate, 440), 0.45, 0.6);
 			Assert.InRange(seconds(s, rate, 660), 0.85, 1.15);
+			Assert.InRange(seconds(s, rate, 880), 0.85, 1.15);
 			Assert.True(s.Skip(s.Length - rate / 4).All(x => Math.Abs(x) < 0.01));
 		}
 
@@ -178,6 +188,7 @@ namespace TorvoTro.OFE.Tests
 					Assert.False(s.IsPlaying);
 					s.Stop();
 					Assert.Equal(TimeSpan.Zero, s.Location);
+					Assert.False(s.HadError);
 				}
 				return n == 160;
 			});
@@ -233,6 +244,7 @@ namespace TorvoTro.OFE.Tests
 					missing.Play();
 					bad.Play();
 					broken.Play();
+					none.Play();
 					Assert.True(missing.IsPlayingOrQueued);
 					gate.Open.Set();
 				}
@@ -240,8 +252,8 @@ namespace TorvoTro.OFE.Tests
 				{
 					Assert.True(missing.IsLoaded && missing.FileWasBad && !missing.IsPlayingOrQueued);
 					Assert.True(bad.IsLoaded && !bad.FileWasBad && !bad.IsPlayingOrQueued);
-					Assert.True(none.FileWasBad && !none.HadError);
-					Assert.True(broken.FileWasBad && broken.HadError && !broken.IsPlaying);
+					Assert.True(none.FileWasBad && !none.HadError && !none.IsPlayingOrQueued);
+					Assert.True(broken.FileWasBad && broken.HadError && !broken.IsPlayingOrQueued);
 				}
 				return n == 30;
 			});
