@@ -57,6 +57,13 @@ namespace TorvoTro.OFE
 			{
 				glWindow.Run(SetLPS);
 			}
+			// A window closed without Core.Shutdown still releases sound and the loader.
+			if (!IsShuttingDown)
+			{
+				IsShuttingDown = true;
+				Sound.Shutdown();
+				Grunt.Shutdown();
+			}
 			glWindow = null;
 		}
 

@@ -119,17 +119,18 @@ namespace TorvoTro.OFE
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            base.OnClosing(e);
-
-            // A custom close handler replaces the default shutdown. Otherwise shutdown runs only
-            // if it has not started yet.
+            // A custom close handler replaces the default shutdown, and may cancel the close
+            // before OpenTK's own handler, called last, sees it. Otherwise shutdown runs only if
+            // it has not started yet; once it has, the handler is not asked.
             if (Display.OnClose == null)
             {
                 if (!Core.IsShuttingDown)
                     Core.Shutdown();
             }
-            else
+            else if (!Core.IsShuttingDown)
                 Display.OnClose(this, e);
+
+            base.OnClosing(e);
         }
     }
 

@@ -8,6 +8,7 @@ namespace TorvoTro.OFE.Graphics
 	public abstract class Graphic
 	{
 		private Coord position;
+		private float z;
 
 		/// <summary>
 		/// Position on the stage.
@@ -39,7 +40,17 @@ namespace TorvoTro.OFE.Graphics
 		/// <summary>
 		/// Depth on the stage: graphics of lower Z are drawn over those of higher Z.
 		/// </summary>
-		public float Z { get; set; }
+		public float Z
+		{
+			get { return z; }
+			set
+			{
+				z = value;
+				// The stage sorts again before it next draws.
+				if(Stage != null)
+					Stage.NeedsSorting = true;
+			}
+		}
 
 		/// <summary>
 		/// Point of the graphic, from its top left, that lies at its position; it scales and turns about it.

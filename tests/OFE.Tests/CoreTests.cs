@@ -13,7 +13,8 @@ namespace TorvoTro.OFE.Tests
 			protected override void Close() { Closes++; }
 			public override void Update()
 			{
-				if (++Updates == 5) Core.Shutdown();
+				if (++Updates == 2) Core.glWindow.Close();
+				if (Updates == 5) Core.Shutdown();
 			}
 		}
 
@@ -22,12 +23,24 @@ namespace TorvoTro.OFE.Tests
 		{
 			var state = new CountingState();
 			DateTime before = Core.lastUpdate;
-			Core.Run(state);
+			int asked = 0;
+			// A close handler that cancels keeps the run going; the engine's own shutdown does not ask it.
+			Display.OnClose = (s, e) => { asked++; e.Cancel = true; };
+			try { Core.Run(state); }
+			finally { Display.OnClose = null; }
+			Assert.Equal(1, asked);
 			Assert.Equal(1, state.Setups);
 			Assert.Same(state, GameState.Current);
 			Assert.Equal(5, state.Updates);
 			Assert.True(Core.lastUpdate > before, "no frame was drawn");
 			Assert.True(Core.IsShuttingDown);
+
+			// A close that nobody cancels ends the run with the engine shut down.
+			var closed = new CountingState();
+			Display.OnClose = (s, e) => { };
+			try { Core.Run(closed); }
+			finally { Display.OnClose = null; }
+			Assert.True(Core.IsShuttingDown && closed.Updates < 5);
 		}
 
 		[Fact]

@@ -42,22 +42,30 @@ namespace TorvoTro.OFE.Tests
 		public void BoxesDrawInZAndPriorityOrder()
 		{
 			bool done = false;
+			Shape red = null;
 			Engine.Run(n =>
 			{
 				if(n == 0)
 				{
 					// Blue is added first but has the lower Z, so the sort puts it over red.
 					Shape.Box(Stage.Default, 1, Color.Blue, null, 1, .2f, 0, 0, 100, 100);
-					Shape.Box(Stage.Default, 1, Color.Red, null, 1, .5f, 50, 50, -50, -50);
+					red = Shape.Box(Stage.Default, 1, Color.Red, null, 1, .5f, 50, 50, -50, -50);
 					Shape.Box(Stage.GUI, 1, new Color(0, 1, 0, 1), null, .5f, .9f, 80, 80, 120, 120);
 					return false;
+				}
+				if(n == 2)
+				{
+					// Red's new Z puts it over blue from the next step.
+					Px(345, 265, 255, 0, 0);
+					return done = true;
 				}
 				Px(295, 215, 255, 0, 0);
 				Px(345, 265, 0, 0, 255);
 				Px(410, 330, 0, 128, 128);
 				Px(430, 350, 0, 128, 0);
 				Px(260, 240, 0, 0, 0);
-				return done = true;
+				red.Z = .1f;
+				return false;
 			});
 			Assert.True(done);
 		}
