@@ -98,8 +98,8 @@ namespace TorvoTro.OFE
                     if (Display.AspectRatioIsLocked)
                     {
                         // The side that breaks the locked ratio is shrunk. At ratio 2 and size 300
-                        // by 200, the width becomes 400.
-                        if (Height / Display.LockedAspectRatio > Width)
+                        // by 200, the height becomes 150.
+                        if (Height * Display.LockedAspectRatio > Width)
                             Height = Mather.Round(Width / Display.LockedAspectRatio);
                         else
                             Width = Mather.Round(Height * Display.LockedAspectRatio);

@@ -15,10 +15,11 @@ namespace TorvoTro.OFE.Util
         /// </summary>
         public ReadLockOn(ReaderWriterLockSlim mutex)
         {
-            heldMutex = mutex;
             // The lock is taken in the constructor and released only by Dispose, so the guard must
-            // be disposed on the same thread that created it.
+            // be disposed on the same thread that created it. It is held only once taken, so a
+            // failed take is never exited.
             mutex.EnterReadLock();
+            heldMutex = mutex;
         }
         ~ReadLockOn()
         {
@@ -55,10 +56,10 @@ namespace TorvoTro.OFE.Util
         private ReaderWriterLockSlim heldMutex;
         public WriteLockOn(ReaderWriterLockSlim mutex)
         {
-            this.heldMutex = mutex;
             // The write lock is exclusive until Dispose runs, so every reader and writer waits on
-            // it.
+            // it. It is held only once taken, so a failed take is never exited.
             mutex.EnterWriteLock();
+            this.heldMutex = mutex;
         }
         ~WriteLockOn()
         {

@@ -1,5 +1,9 @@
 using System;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
 using OpenTK;
+using TorvoTro.OFE.Util;
 using Xunit;
 
 namespace TorvoTro.OFE.Tests
@@ -74,12 +78,29 @@ namespace TorvoTro.OFE.Tests
 						break;
 					case 40:
 						Display.AspectRatioIsLocked = false;
-						Assert.Equal(400, window.Width);
-						Assert.Equal(200, window.Height);
+						Assert.Equal(300, window.Width);
+						Assert.Equal(150, window.Height);
 						return true;
 				}
 				return false;
 			});
+		}
+
+		[Fact]
+		public void LockGuardsThatFailToTakeTheirLockLeaveItToItsHolder()
+		{
+			var rw = new ReaderWriterLockSlim();
+			rw.EnterWriteLock();
+			foreach (Type type in new[] { typeof(WriteLockOn), typeof(ReadLockOn) })
+			{
+				// The guard's constructor throws, as the thread holds the lock; its cleanup, which
+				// its finalizer runs, must then exit nothing.
+				var guard = (IDisposable)FormatterServices.GetUninitializedObject(type);
+				Assert.IsType<LockRecursionException>(Assert.Throws<TargetInvocationException>(() => type.GetConstructors()[0].Invoke(guard, new object[] { rw })).InnerException);
+				guard.Dispose();
+			}
+			Assert.True(rw.IsWriteLockHeld);
+			rw.ExitWriteLock();
 		}
 	}
 }
