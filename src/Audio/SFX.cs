@@ -152,7 +152,7 @@ namespace TorvoTro.OFE.Audio
             }
             else
             {
-                stream = File.Open(Path.Combine(Grunt.FullPath, PathAndFilename) + ".wav", FileMode.Open);
+                stream = File.Open(Path.Combine(Grunt.FullPath, PathAndFilename) + ".wav", FileMode.Open, FileAccess.Read, FileShare.Read);
 
                 if (stream == null)
                 {
@@ -187,10 +187,12 @@ namespace TorvoTro.OFE.Audio
 
         /// <summary>
         /// Expects the "fmt " chunk right after the header and a 16-byte format block followed
-        /// directly by "data"; other chunk layouts are rejected.
+        /// directly by "data"; other chunk layouts are rejected, and leave FileWasBad set.
         /// </summary>
         private void readWave(Stream stream)
         {
+            fileWasBad = true;
+
             using (BinaryReader br = new BinaryReader(stream))
             {
                 // First four bytes should be "RIFF".
@@ -340,6 +342,7 @@ namespace TorvoTro.OFE.Audio
                 buffer.QueueClip(this.clip);
             }
             
+            fileWasBad = false;
             Debug.LogSuccess("Grunt successfully loaded audio file \"" + PathAndFilename + "\".");
         }
 

@@ -293,8 +293,11 @@ namespace TorvoTro.OFE.Audio
 				}
 				else
 				{
-					// Seeks first, then drops any buffered audio decoded from the old position.
-					if (vorbisReader != null) vorbisReader.DecodedTime = position;
+					// Seeks first, under vorbisLock as a refill may be reading, then drops any
+					// buffered audio decoded from the old position.
+					if (vorbisReader != null)
+						lock (vorbisLock)
+							vorbisReader.DecodedTime = position;
 					buffer.ResetBuffers();
 					Play();
 				}
@@ -334,8 +337,9 @@ namespace TorvoTro.OFE.Audio
 					
 					try
 					{
-						if (vorbisReader.DecodedTime != TimeSpan.Zero)
-							vorbisReader.DecodedTime = TimeSpan.Zero;
+						lock (vorbisLock)
+							if (vorbisReader.DecodedTime != TimeSpan.Zero)
+								vorbisReader.DecodedTime = TimeSpan.Zero;
 					}
 					catch
 					{
@@ -397,7 +401,8 @@ namespace TorvoTro.OFE.Audio
 				// When looped, the reader seeks to LoopPoint so the next refill continues from
 				// there. When not looped, the partial clip plays and null follows it.
 				if (IsLooped)
-					vorbisReader.DecodedTime = LoopPoint;
+					lock (vorbisLock)
+						vorbisReader.DecodedTime = LoopPoint;
 				else if (samplesRead == 0)
 					return null;
 			}

@@ -102,6 +102,8 @@ namespace TorvoTro.OFE.Tests
 			wav("b", 2, 8, 660, 0.2);
 			var gate = new Gate();
 			SFX a = null, b = null;
+			// Another reader has a.wav open while it loads.
+			var reader = File.OpenRead(Path.Combine(Core.Directory, "a.wav"));
 			var attached = new AudioBuffer(2, 44100, AudioFormat.Mono16);
 			var clip = new AudioClip(8820);
 			for (int i = 0; i < clip.Length; i++) clip[i] = 0.5f * (float)Math.Sin(2 * Math.PI * 880 * i / 44100);
@@ -121,6 +123,7 @@ namespace TorvoTro.OFE.Tests
 				if (n == 60)
 				{
 					Assert.False(a.IsPlayingOrQueued);
+					reader.Close();
 					b.PlayLooped();
 					// A buffer given its channel first plays from its start too.
 					Assert.NotNull(Channel.AttachToFree(attached));
@@ -251,7 +254,7 @@ namespace TorvoTro.OFE.Tests
 				if (n == 30)
 				{
 					Assert.True(missing.IsLoaded && missing.FileWasBad && !missing.IsPlayingOrQueued);
-					Assert.True(bad.IsLoaded && !bad.FileWasBad && !bad.IsPlayingOrQueued);
+					Assert.True(bad.IsLoaded && bad.FileWasBad && !bad.IsPlayingOrQueued);
 					Assert.True(none.FileWasBad && !none.HadError && !none.IsPlayingOrQueued);
 					Assert.True(broken.FileWasBad && broken.HadError && !broken.IsPlayingOrQueued);
 				}
