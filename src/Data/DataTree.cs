@@ -47,6 +47,7 @@ namespace TorvoTro.OFE.Data
 		public bool BoolValue { get { return toBool(Value); } }
 
 		public int IntName { get { return toInt(Name); } }
+		public long LongIntName { get { long v; long.TryParse(Name, NumberStyles.Integer, CultureInfo.InvariantCulture, out v); return v; } }
 		public float FloatName { get { return toFloat(Name); } }
 		public double DoubleName { get { return toDouble(Name); } }
 		public decimal DecimalName { get { return toDecimal(Name); } }

@@ -21,10 +21,10 @@ namespace TorvoTro.OFE.Data
             // For example, "generic/credits" in German becomes .../text/de/generic/credits.
             string localizedDir = Path.Combine(Core.Directory, BaseFolder, Language.Set.ISOCode.ToLowerInvariant(), file);
             string defaultDir = Path.Combine(Core.Directory, BaseFolder, Language.Default.ISOCode.ToLowerInvariant(), file);
-            // The set language's path is used when the name has no extension, no bare file exists
-            // there and one with an OFEdata extension does. Otherwise the default language's is loaded.
-            if (!Path.HasExtension(localizedDir) && !File.Exists(localizedDir))
-                foreach (string ext in OFEdata.Extensions)
+            // The set language's path is used when a file is there: the name as given, or, when it
+            // has no extension, with an OFEdata extension. Otherwise the default language's is loaded.
+            if (!Path.HasExtension(localizedDir) || File.Exists(localizedDir))
+                foreach (string ext in OFEdata.Extensions.Prepend(string.Empty))
                     if (File.Exists(localizedDir + ext))
                     {
                         Load(localizedDir);
@@ -49,8 +49,8 @@ namespace TorvoTro.OFE.Data
             string defaultDir = Path.Combine(Core.Directory, BaseFolder, Language.Default.ISOCode.ToLowerInvariant(), file);
             // The language choice follows the same rules as the constructor, but loading is
             // started with LoadInBackground, so loc is returned before its data is filled in.
-            if (!Path.HasExtension(localizedDir) && !File.Exists(localizedDir))
-                foreach (string ext in OFEdata.Extensions)
+            if (!Path.HasExtension(localizedDir) || File.Exists(localizedDir))
+                foreach (string ext in OFEdata.Extensions.Prepend(string.Empty))
                     if (File.Exists(localizedDir + ext))
                     {
                         loc.LoadInBackground(localizedDir);

@@ -44,10 +44,11 @@ namespace TorvoTro.OFE.Data
 				throw new FileNotFoundException("The requested file cannot be parsed because it could not be found.", fileName);
 			}
 			
-			// The stream is closed by ParseStream through reader.Close, and not here.
-			FileStream fileStream = new FileStream(fileName, FileMode.Open);
-			
-			var data = FromStream(fileStream, System.IO.Path.GetFullPath(fileName));
+			// ParseStream closes the stream through reader.Close; the using block closes it when
+			// parsing throws.
+			DataTree data;
+			using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+				data = FromStream(fileStream, System.IO.Path.GetFullPath(fileName));
 			
 			Debug.LogSuccess("Successfully opened the OFEdata file \"" + fileName + "\".");
 			
@@ -389,8 +390,9 @@ namespace TorvoTro.OFE.Data
 						var includeText = new DataTree();
 						var folder = directory != null ? directory : string.Empty;
 						// The included file becomes an extra child of the instruction's parent,
-						// and this parser's definitions are not applied to it.
-						includeText.Load(folder + "//" + node.Value);
+						// and this parser's definitions are not applied to it. Without a folder,
+						// the path is taken from Grunt.FullPath.
+						includeText.Load(Path.Combine(folder, node.Value));
 						if(node.Parent != null)
 							node.Parent.Children.Add(includeText);
 					}

@@ -292,13 +292,10 @@ namespace TorvoTro.OFE.Data
                             // Collections
                             else if (typeof(IList).IsAssignableFrom(property.PropertyType))
                             {
-                                // Uses the first generic argument of the list type. A list type
-                                // with no generic arguments cannot be read this way.
-                                Type[] items = property.PropertyType.GetGenericArguments();
-                                IList list = makeList(items[0], node);
+                                IList list = makeList(property.PropertyType, node);
                                 property.SetValue(o, list, null);
                             }
-                            else if (property.GetValue(o, null) != null && Attribute.IsDefined(property.GetValue(o, null).GetType(), typeof(OFEdataSerialize)))
+                            else if (Attribute.IsDefined(proptype, typeof(OFEdataSerialize)))
                             {
                                 // The nested object is created without running its constructor, so
                                 // any defaults the constructor would set are missing.
@@ -334,8 +331,7 @@ namespace TorvoTro.OFE.Data
                             // Collections
                             else if (typeof(IList).IsAssignableFrom(field.FieldType))
                             {
-                                Type[] items = field.FieldType.GetGenericArguments();
-                                IList list = makeList(items[0], node);
+                                IList list = makeList(field.FieldType, node);
                                 field.SetValue(o, list);
                             }
                             else if (Attribute.IsDefined(fieldtype, typeof(OFEdataSerialize)))
@@ -366,9 +362,13 @@ namespace TorvoTro.OFE.Data
             return new string(' ', indent * IndentSize);
         }
 
-        private IList makeList(Type type, DataTree node)
+        private IList makeList(Type listType, DataTree node)
         {
-            // Always builds a List<T> of the element type, whatever list type was declared.
+            // The element type is that of the IList<T> the declared type is; a list that is none
+            // holds its items as strings. A List<T> of it is built, then copied into an array or a
+            // list of the declared type where a List<T> is not one.
+            Type listOf = listType.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(System.Collections.Generic.IList<>));
+            Type type = listOf != null ? listOf.GetGenericArguments()[0] : typeof(string);
             var newlist = (IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(type));
 
             // Each child node is one item. Simple values are read from the node's name, as the
@@ -377,8 +377,10 @@ namespace TorvoTro.OFE.Data
             {
                 if (type == typeof(string))
                     newlist.Add(decl.Name);
-                else if (type == typeof(short) || type == typeof(int) || type == typeof(long))
+                else if (type == typeof(short) || type == typeof(int))
                     newlist.Add(Convert.ChangeType(decl.IntName, type));
+                else if (type == typeof(long))
+                    newlist.Add(decl.LongIntName);
                 else if (type == typeof(float))
                     newlist.Add(decl.FloatName);
                 else if (type == typeof(double))
@@ -403,7 +405,20 @@ namespace TorvoTro.OFE.Data
                 }
             }
 
-            return newlist;
+            if (listType.IsInstanceOfType(newlist))
+                return newlist;
+
+            if (listType.IsArray)
+            {
+                Array array = Array.CreateInstance(type, newlist.Count);
+                newlist.CopyTo(array, 0);
+                return array;
+            }
+
+            IList declared = (IList)Activator.CreateInstance(listType);
+            foreach (object item in newlist)
+                declared.Add(item);
+            return declared;
         }
     }
 }

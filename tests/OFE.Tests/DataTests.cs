@@ -104,6 +104,9 @@ namespace TorvoTro.OFE.Tests
 			Assert.Same(t, t.Children[0].Parent);
 			Assert.Equal("txt", DataTree.LoadFrom(Path.Combine(dir, "cfg.txt")).GetNode("From").Value);
 			Assert.Throws<FileNotFoundException>(() => DataTree.LoadFrom("missing"));
+			// Another reader has the file open.
+			using (File.OpenRead(Path.Combine(dir, "cfg.txt")))
+				Assert.Equal("txt", DataTree.LoadFrom("cfg.txt").GetNode("From").Value);
 		}
 
 		[Fact]
@@ -149,6 +152,9 @@ namespace TorvoTro.OFE.Tests
 			public List<string> Words { get; set; }
 			public Part Inner = new Part();
 			public List<Part> Parts = new List<Part>();
+			public Part Held { get; set; }
+			public long[] Longs;
+			public System.Collections.ArrayList Bag;
 			[OFEdataIgnore] public int Ignored;
 			[NonSerialized] public int NotSerialized;
 		}
@@ -160,7 +166,8 @@ namespace TorvoTro.OFE.Tests
 			const string syntax = "Ann #1 {x} | <y> : \\ z";
 			var o = new Thing { Name = "", Count = 7, F = 1.5f, D = 2.25, M = 3.5m, L = 1L << 40, B = true, K = Kind.B,
 				Nums = { 1, 2 }, Words = new List<string> { "a", syntax }, Inner = new Part { N = 5, S = syntax },
-				Parts = { new Part { N = 1, S = "p1" }, new Part { N = 2 } }, Ignored = 9, NotSerialized = 8 };
+				Parts = { new Part { N = 1, S = "p1" }, new Part { N = 2 } }, Ignored = 9, NotSerialized = 8,
+				Held = new Part { N = 4 }, Longs = new[] { 1L << 40, -1 }, Bag = new System.Collections.ArrayList { "b" } };
 			var s = new OFEdataSerializer(typeof(Thing));
 			var ms = new MemoryStream();
 			var culture = Thread.CurrentThread.CurrentCulture;
@@ -174,6 +181,10 @@ namespace TorvoTro.OFE.Tests
 			Assert.Equal(new[] { "a", syntax }, r.Words);
 			Assert.Equal("5 " + syntax, r.Inner.N + " " + r.Inner.S);
 			Assert.Equal("1 p1 2", r.Parts[0].N + " " + r.Parts[0].S + " " + r.Parts[1].N);
+			// A property holding null in the new object, an array and a list of no element type.
+			Assert.Equal(4, r.Held.N);
+			Assert.Equal(new[] { 1L << 40, -1 }, r.Longs);
+			Assert.Equal(new[] { "b" }, r.Bag.ToArray());
 			Assert.Equal(0, r.Ignored);
 			Assert.Equal(0, r.NotSerialized);
 		}
@@ -199,6 +210,11 @@ namespace TorvoTro.OFE.Tests
 			Language.Set = new Language("DE");
 			Assert.Equal("Danke", Localization.FromFile("generic/credits").GetNode("Thanks").Value);
 			Assert.Equal("English only", Localization.FromFile("only").GetNode("Thanks").Value);
+			// A name with its extension, and a file with none, are found in the set language too.
+			Assert.Equal("Danke", Localization.FromFile("generic/credits.ofedata").GetNode("Thanks").Value);
+			W("text/en/bare", "Thanks: Thank you");
+			W("text/de/bare", "Thanks: Danke");
+			Assert.Equal("Danke", Localization.FromFile("bare").GetNode("Thanks").Value);
 			Language.Set = Language.Default;
 			Assert.Equal("Thank you", Localization.FromFile("generic/credits").GetNode("Thanks").Value);
 
