@@ -150,6 +150,8 @@ namespace TorvoTro.OFE.Graphics
 				{
 					Debug.LogFailure("There was an error with one of the shaders programs! OFE has disabed that shader program.");
 					ActiveShader.HasErrors = true;
+					GL.UseProgram(0);
+					ActiveShader = null;
 				}
 			}
 		}
@@ -247,6 +249,9 @@ namespace TorvoTro.OFE.Graphics
 			}
 			else
 			{
+				// The stage is drawn to the screen, with the screen's viewport and projection.
+				target = null;
+
 				if(Core.glWindow.glVersionMajor < 3)
 					GL.Ext.BindFramebuffer(FramebufferTarget.Framebuffer, 0);
 				else

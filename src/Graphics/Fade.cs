@@ -55,7 +55,8 @@ namespace TorvoTro.OFE.Graphics
             Fade.color = color;
             // Counter length in logic steps; for example 0.5 seconds at 60 steps per second gives
             // 30.
-            fader = (int)Math.Floor(seconds * Core.SetLPS);
+            // At least one step, so a fade shorter than a step still ends and fires its handlers.
+            fader = Math.Max(1, (int)Math.Floor(seconds * Core.SetLPS));
             fadeFrom = (int)Math.Floor(seconds * Core.SetLPS);
             outIsDone = false;
 
@@ -74,7 +75,7 @@ namespace TorvoTro.OFE.Graphics
             // Remembered so InFromLast can fade back in from the same colour.
             LastColor = color;
             Fade.color = color;
-            fader = (int)Math.Floor(seconds * Core.SetLPS) * -1;
+            fader = Math.Max(1, (int)Math.Floor(seconds * Core.SetLPS)) * -1;
             fadeFrom = (int)Math.Floor(seconds * Core.SetLPS) * -1;
             outIsDone = false;
 
@@ -100,18 +101,19 @@ namespace TorvoTro.OFE.Graphics
 
             Delegate d;
 
-            // Handlers fire once when the counter reaches -1 or 1 and are then all removed, so
-            // each must be added again for the next fade.
+            // Handlers fire once when the counter reaches -1 or 1 and are then removed, so each
+            // must be added again for the next fade.
             if (Mather.Approx(fader, -1))
             {
                 outIsDone = true;
 
                 if (OnFadeOut != null)
                 {
-                    OnFadeOut(null, EventArgs.Empty);
+                    EventHandler fired = OnFadeOut;
+                    fired(null, EventArgs.Empty);
 
-                    // Clear the event's handlers.
-                    foreach (Delegate dEvent in OnFadeOut.GetInvocationList())
+                    // Clear the handlers that fired; one added while they ran waits for the next fade.
+                    foreach (Delegate dEvent in fired.GetInvocationList())
                     {
                         d = (Delegate)dEvent;
                         OnFadeOut -= (EventHandler)d;
@@ -122,10 +124,11 @@ namespace TorvoTro.OFE.Graphics
             {
                 if (OnFadeIn != null)
                 {
-                    OnFadeIn(null, EventArgs.Empty);
+                    EventHandler fired = OnFadeIn;
+                    fired(null, EventArgs.Empty);
 
-                    // Clear the event's handlers.
-                    foreach (Delegate dEvent in OnFadeIn.GetInvocationList())
+                    // Clear the handlers that fired; one added while they ran waits for the next fade.
+                    foreach (Delegate dEvent in fired.GetInvocationList())
                     {
                         d = (Delegate)dEvent;
                         OnFadeIn -= (EventHandler)d;

@@ -15,16 +15,6 @@ namespace TorvoTro.OFE.Tests
 	/// </summary>
 	public class AudioTests
 	{
-		/// <summary>Holds the loader until Set, so the loads queued after it have not ended.</summary>
-		class Gate : ILoadable
-		{
-			public ManualResetEvent Open = new ManualResetEvent(false);
-			public string PathAndFilename { get { return "gate"; } }
-			public bool IsLoaded { get { return true; } }
-			public EventHandler OnLoaded { get; set; }
-			public void LoadNow() { Open.WaitOne(3000); }
-		}
-
 		public AudioTests()
 		{
 			Core.Directory = Path.Combine(Path.GetTempPath(), "ofe-audio-" + Guid.NewGuid());

@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
+using TorvoTro.OFE.Data;
 using TorvoTro.OFE.Graphics;
 using TorvoTro.OFE.Graphics.OFE2D;
 using Xunit;
@@ -243,17 +246,34 @@ namespace TorvoTro.OFE.Tests
 			Content((x, y) => SD.Color.White, 16, 16);
 			File.WriteAllText(Path.Combine(Core.Directory, "img.font"), "font {\nproperties {\nheight: 12\ntracking: 2\n}\ncharacter {\nindex: 65\nwidth: 5\nsourcewidth: 6\n}\ncharacter {\nindex: 66\nx: 6\nwidth: 7\n}\n}\n");
 			Font font = null;
+			var gate = new Gate();
+			int loaded = 0;
 			bool done = false;
 			Engine.Run(n =>
 			{
 				if(n == 0)
+				{
 					font = new Font("img");
-				if(!font.IsLoaded)
+					// A texture given after the font loads after its data file.
+					Grunt.Enqueue(gate);
+					font.Texture = new Texture(true, "img");
+				}
+				if(font.IsDataFileLoaded && !gate.Open.WaitOne(0))
+				{
+					font.OnLoaded = (s, e) => loaded++;
+					gate.Open.Set();
+				}
+				if(loaded == 0)
 					return false;
 				Assert.True(font.Texture.IsLoaded);
 				Assert.Equal(12, font.Height);
 				Assert.Equal(16, font.Width("AB"));
 				Assert.Equal(16, font.Width("AxB"));
+				// Markup reads the same on every machine.
+				var culture = Thread.CurrentThread.CurrentCulture;
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				try { Assert.Equal(1.5f, new TextTag { Value = "1.5" }.FloatValue); }
+				finally { Thread.CurrentThread.CurrentCulture = culture; }
 				return done = true;
 			});
 			Assert.True(done);

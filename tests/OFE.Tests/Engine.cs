@@ -1,5 +1,7 @@
 using System;
+using System.Threading;
 using OpenTK.Graphics.OpenGL;
+using TorvoTro.OFE.Data;
 using TorvoTro.OFE.Graphics;
 using Xunit;
 
@@ -7,6 +9,16 @@ using Xunit;
 
 namespace TorvoTro.OFE.Tests
 {
+	/// <summary>Holds the loader until Set, so the loads queued after it have not ended.</summary>
+	class Gate : ILoadable
+	{
+		public ManualResetEvent Open = new ManualResetEvent(false);
+		public string PathAndFilename { get { return "gate"; } }
+		public bool IsLoaded { get { return true; } }
+		public EventHandler OnLoaded { get; set; }
+		public void LoadNow() { Open.WaitOne(3000); }
+	}
+
 	/// <summary>
 	/// Runs the engine as a game does, through Core.Run, with a state that hands each logic step to a
 	/// test.

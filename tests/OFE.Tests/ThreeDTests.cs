@@ -207,6 +207,7 @@ namespace TorvoTro.OFE.Tests
 			Assert.Null(down.Intersects(bad));
 			bad.SetSource(Source("b"));
 			Assert.Null(down.Intersects(bad));
+			Assert.Null(down.Intersects(new Model(new Scene())));
 		}
 
 		[Fact]
@@ -217,6 +218,8 @@ namespace TorvoTro.OFE.Tests
 			Assert.Equal(2.5f, r.IntersectDistance(plane));
 			Assert.Equal(new Vector(1, 1, 0), r.Intersects(plane));
 			Assert.Null(new Ray(new Vector(0, 0, 5), new Vector(1, 0, 0)).Intersects(plane));
+			// The plane z = 1: Normal·p + Distance = 0.
+			Assert.Equal(new Vector(1, 1, 1), r.Intersects(new Plane(new Vector(0, 0, 1), -1)));
 		}
 
 		[Fact]

@@ -208,9 +208,9 @@ namespace TorvoTro.OFE.Graphics.OFE2D
 			{
 				IsDataFileLoaded = true;
 
-				// Chains the stored handler onto the texture, so it fires once the texture has
-				// finished loading.
-				if (!Texture.IsLoaded) Texture.OnLoaded += onLoaded;
+				// Chains the font's handler, as it stands then, onto the texture, so it fires once
+				// the texture has finished loading.
+				if (!Texture.IsLoaded) Texture.OnLoaded += (sender, e) => { EventHandler handler = OnLoaded; if (handler != null) handler(this, e); };
 			}
 		}
 
@@ -259,9 +259,9 @@ namespace TorvoTro.OFE.Graphics.OFE2D
 			//Alter the X coordinate according to the alignment specifications
 			switch (alignment)
 			{
-				// Width ignores Scale, so alignment offsets are unscaled.
-				case Align.Center: x -= Width(text) / 2.0f; break;
-				case Align.Right: x -= Width(text); break;
+				// Width ignores Scale, so it is scaled here as the glyphs' advances are.
+				case Align.Center: x -= Width(text) * Scale.X / 2.0f; break;
+				case Align.Right: x -= Width(text) * Scale.X; break;
 			}
 			
 			//Alter the Y coordinate according to the vertical alignment specifications

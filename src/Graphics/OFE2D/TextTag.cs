@@ -17,9 +17,9 @@ namespace TorvoTro.OFE.Graphics.OFE2D
                 if (String.IsNullOrWhiteSpace(this.Value)) return 0;
                 try
                 {
-                    // Parsing follows the current culture, so the decimal separator depends on the
-                    // machine's settings.
-                    return Single.Parse(this.Value);
+                    // Parsing takes the invariant culture, so the decimal separator is a point on
+                    // every machine.
+                    return Single.Parse(this.Value, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch (Exception)
                 {

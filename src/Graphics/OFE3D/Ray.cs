@@ -28,11 +28,11 @@ namespace TorvoTro.OFE.Graphics.OFE3D
 
 		/// <summary>
 		/// Returns the hit on any mesh triangle that lies nearest to Source, or null when the model
-		/// is null, marked bad or has no meshes.
+		/// is null, has no source, or its source is marked bad or has no meshes.
 		/// </summary>
 		public Vector? Intersects(Model model)
 		{
-			if(model == null || model.Source.BadFile || model.Source.Meshes.Count < 1)
+			if(model == null || model.Source == null || model.Source.BadFile || model.Source.Meshes.Count < 1)
 				return null;
 			
 			var found = false;
@@ -163,9 +163,10 @@ namespace TorvoTro.OFE.Graphics.OFE3D
 			if(Vector.Dot(plane.Normal, Direction) == 0)
 				return null;
 			
-			// The plane is taken to pass through the world origin. With normal (0,1,0), Source
-			// (0,5,0) and Direction (0,-1,0) the distance is -5 / -1 = 5.
-			return Vector.Dot(plane.Normal, Vector.Zero - Source) / Vector.Dot(plane.Normal, Direction);
+			// The plane holds the points p where Normal·p + Distance = 0, as its four components
+			// give. With normal (0,1,0), distance -1, Source (0,5,0) and Direction (0,-1,0) the
+			// distance is (-5 + 1) / -1 = 4.
+			return (Vector.Dot(plane.Normal, Vector.Zero - Source) - plane.Distance) / Vector.Dot(plane.Normal, Direction);
 		}
 	}
 
