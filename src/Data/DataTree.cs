@@ -40,20 +40,21 @@ namespace TorvoTro.OFE.Data
 
 #region Typed values: read in the invariant culture, 0 or false where the text does not read
 		public int IntValue { get { return toInt(Value); } }
-		public long LongIntValue { get { long v; long.TryParse(Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out v); return v; } }
+		public long LongIntValue { get { return toLong(Value); } }
 		public float FloatValue { get { return toFloat(Value); } }
 		public double DoubleValue { get { return toDouble(Value); } }
 		public decimal DecimalValue { get { return toDecimal(Value); } }
 		public bool BoolValue { get { return toBool(Value); } }
 
 		public int IntName { get { return toInt(Name); } }
-		public long LongIntName { get { long v; long.TryParse(Name, NumberStyles.Integer, CultureInfo.InvariantCulture, out v); return v; } }
+		public long LongIntName { get { return toLong(Name); } }
 		public float FloatName { get { return toFloat(Name); } }
 		public double DoubleName { get { return toDouble(Name); } }
 		public decimal DecimalName { get { return toDecimal(Name); } }
 		public bool BoolName { get { return toBool(Name); } }
 
 		private static int toInt(string s) { int v; int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out v); return v; }
+		private static long toLong(string s) { long v; long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out v); return v; }
 		private static float toFloat(string s) { float v; float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v); return v; }
 		private static double toDouble(string s) { double v; double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v); return v; }
 		private static decimal toDecimal(string s) { decimal v; decimal.TryParse(s, NumberStyles.Number, CultureInfo.InvariantCulture, out v); return v; }
