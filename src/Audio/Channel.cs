@@ -11,7 +11,7 @@ namespace TorvoTro.OFE.Audio
 		/// reserveCount and Reserve are not read by any of the code shown here.
 		/// </summary>
 		private const int reserveCount = 4;
-		private bool isDispoed;
+		private bool isDisposed;
 
 		internal int alSource;
 		/// <summary>
@@ -45,7 +45,7 @@ namespace TorvoTro.OFE.Audio
 		{
 			// The finalizer deletes the AL source at most once, with any AL errors logged before
 			// and after the delete.
-			if(!isDispoed)
+			if(!isDisposed)
 			{
 				Sound.LogErrors();
 				
@@ -53,7 +53,7 @@ namespace TorvoTro.OFE.Audio
 				
 				Sound.LogErrors();
 				
-				isDispoed = true;
+				isDisposed = true;
 			}
 		}
 		

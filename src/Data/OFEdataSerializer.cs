@@ -110,15 +110,14 @@ namespace TorvoTro.OFE.Data
                                 ICollection items = property.GetValue(o, null) as ICollection;
                                 writer.WriteLine(padding(indent) + name + " {");
 
-                                foreach (object idx in items)
+                                foreach (object item in items)
                                 {
-                                    object v = idx;
-                                    Type t = v.GetType();
+                                    Type t = item.GetType();
 
                                     if (Attribute.IsDefined(t, typeof(OFEdataSerialize)))
-                                        serializeObject(writer, string.Empty, v, indent + 1);
+                                        serializeObject(writer, string.Empty, item, indent + 1);
                                     else
-                                        writer.WriteLine(padding(indent + 1) + plain(v));
+                                        writer.WriteLine(padding(indent + 1) + plain(item));
                                 }
 
                                 writer.WriteLine(padding(indent) + "}");
@@ -157,15 +156,14 @@ namespace TorvoTro.OFE.Data
                                 ICollection items = field.GetValue(o) as ICollection;
                                 writer.WriteLine(padding(indent) + name + " {");
 
-                                foreach (object idx in items)
+                                foreach (object item in items)
                                 {
-                                    object v = idx;
-                                    Type t = v.GetType();
+                                    Type t = item.GetType();
 
                                     if (Attribute.IsDefined(t, typeof(OFEdataSerialize)))
-                                        serializeObject(writer, string.Empty, v, indent + 1);
+                                        serializeObject(writer, string.Empty, item, indent + 1);
                                     else
-                                        writer.WriteLine(padding(indent + 1) + plain(v));
+                                        writer.WriteLine(padding(indent + 1) + plain(item));
                                 }
 
                                 writer.WriteLine(padding(indent) + "}");

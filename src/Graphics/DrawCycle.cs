@@ -50,7 +50,7 @@ namespace TorvoTro.OFE.Graphics
 
 		//Static public properties
 		private static Texture tex;
-		private static ShaderProgram shder;
+		private static ShaderProgram activeShader;
 		private static Matrix world;
 
 		//Static internal methods
@@ -117,8 +117,8 @@ namespace TorvoTro.OFE.Graphics
 		/// </summary>
 		public static ShaderProgram ActiveShader
 		{
-			get { return shder; }
-			private set { shder = value; }
+			get { return activeShader; }
+			private set { activeShader = value; }
 		}
 
 		public static void SetShader(ShaderProgram shader)

@@ -513,8 +513,8 @@ namespace TorvoTro.OFE.Input
         // check the left stick angle (rotation)
         public float LeftStickAngle()
         {
-            float y = LeftStickX();
-            float x = LeftStickY();
+            float x = LeftStickX();
+            float y = LeftStickY();
 
             // A stick at exact rest gives -1 as a marker instead of an angle.
             if (y == 0 && x == 0)
@@ -522,7 +522,7 @@ namespace TorvoTro.OFE.Input
                 return -1;
             }
 
-            return -Mather.RadiansToRevolutions(Mather.Atan2(y, x)) - 0.5f;
+            return -Mather.RadiansToRevolutions(Mather.Atan2(x, y)) - 0.5f;
         }
 
         // check the left stick magnitude (how far it's pressed away from the center/rest position)
@@ -555,15 +555,15 @@ namespace TorvoTro.OFE.Input
         public float RightStickAngle()
         {
 
-            float y = RightStickX();
-            float x = RightStickY();
+            float x = RightStickX();
+            float y = RightStickY();
 
             if (y == 0 && x == 0)
             {
                 return -1;
             }
 
-            return -Mather.RadiansToRevolutions(Mather.Atan2(y, x)) - 0.5f;
+            return -Mather.RadiansToRevolutions(Mather.Atan2(x, y)) - 0.5f;
         }
         // check the right stick magnitude (how far it's pressed away from the center/rest position)
         public float RightStickMagnitude()

@@ -56,30 +56,30 @@ namespace TorvoTro.OFE.Graphics.OFE2D
 		///<param name="outline">The color of the outline.</param>
 		public static Shape Box(Stage stage, float thickness, Color? fill, Color? outline, float opacity, float z, float x1, float y1, float x2, float y2)
 		{
-			Shape out1 = new Shape(stage);
+			Shape shape = new Shape(stage);
 			
 			// Corners may be given in either order, since width and height come from distances and
 			// the position from the smaller coordinate.
-			out1.Width = Mather.Distance(x1, x2);
-			out1.Height = Mather.Distance(y1, y2);
+			shape.Width = Mather.Distance(x1, x2);
+			shape.Height = Mather.Distance(y1, y2);
 			// The origin is the box center. For corners (10,20) and (30,60) it is (10,20), and X,Y
 			// is (20,40).
-			out1.origin = new Coord(out1.Width / 2, out1.Height / 2);
-			out1.X = Mather.SmallestOf(new float[] { x1, x2 }) + out1.Origin.X;
-			out1.Y = Mather.SmallestOf(new float[] { y1, y2 }) + out1.Origin.Y;
-			out1.Z = z;
-			out1.Thickness = thickness;
+			shape.origin = new Coord(shape.Width / 2, shape.Height / 2);
+			shape.X = Mather.SmallestOf(new float[] { x1, x2 }) + shape.Origin.X;
+			shape.Y = Mather.SmallestOf(new float[] { y1, y2 }) + shape.Origin.Y;
+			shape.Z = z;
+			shape.Thickness = thickness;
 			if(fill != null)
 			{
-				out1.Fill = (Color?)fill;
+				shape.Fill = (Color?)fill;
 			}
 
 			if(outline != null)
 			{
-				out1.Outline = (Color?)outline;
+				shape.Outline = (Color?)outline;
 			}
-			out1.Opacity = opacity;
-			return out1;
+			shape.Opacity = opacity;
+			return shape;
 		}
 		
 		///<summary>Draw this to the screen the next time we write a buffer frame.</summary>

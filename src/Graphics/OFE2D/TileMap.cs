@@ -329,26 +329,26 @@ namespace TorvoTro.OFE.Graphics
 
 
 				//Allocate memory for scale and origin.
-				Coord newsize = new Coord(ScaleWidth, ScaleHeight);
-				Coord neworgn = Origin;
+				Coord newScale = new Coord(ScaleWidth, ScaleHeight);
+				Coord newOrigin = Origin;
 				if(Flip == Flip.Horizontal || Flip == Flip.Both)
 				{
 					// A negative scale mirrors the geometry. The origin is negated too, so the
 					// translation below subtracts a negated origin and the flip happens about that
 					// point.
-					newsize.X = newsize.X * -1;
-					neworgn.X = neworgn.X * -1;
+					newScale.X = newScale.X * -1;
+					newOrigin.X = newOrigin.X * -1;
 				}
 				if(Flip == Flip.Vertical || Flip == Flip.Both)
 				{
-					newsize.Y = newsize.Y * -1;
-					neworgn.Y = neworgn.Y * -1;
+					newScale.Y = newScale.Y * -1;
+					newOrigin.Y = newOrigin.Y * -1;
 				}
 
 				DrawCycle.World =
-					Matrix.CreateScale(newsize.X, newsize.Y, 1) *
+					Matrix.CreateScale(newScale.X, newScale.Y, 1) *
 					Matrix.Create2dRotation(Rotation) *
-					Matrix.CreateTranslation(X - neworgn.X, Y - neworgn.Y, Z);
+					Matrix.CreateTranslation(X - newOrigin.X, Y - newOrigin.Y, Z);
 
 				//Fetch the bounds of the map to draw...
 				CoordInt first = First;

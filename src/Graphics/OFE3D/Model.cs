@@ -90,18 +90,17 @@ namespace TorvoTro.OFE.Graphics.OFE3D
                 source.Add(this);
 
                 Bones.Clear();
-                Entity e;
 
                 // Each bone is copied into a new entity so posing this model does not move the
                 // shared source bones.
-                foreach (Entity e1 in source.Bones)
+                foreach (Entity sourceBone in source.Bones)
                 {
-                    e = new Entity();
-                    e.Name = e1.Name;
-                    e.Position = e1.Position;
-                    e.Rotation = e1.Rotation;
-                    e.Scale = e1.Scale;
-                    Bones.Add(e);
+                    Entity bone = new Entity();
+                    bone.Name = sourceBone.Name;
+                    bone.Position = sourceBone.Position;
+                    bone.Rotation = sourceBone.Rotation;
+                    bone.Scale = sourceBone.Scale;
+                    Bones.Add(bone);
                 }
 
                 // RootBone refers to the source's root, not to one of the copied bones.
