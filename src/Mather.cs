@@ -45,7 +45,7 @@ namespace TorvoTro.OFE
         /// <summary>
         /// Returns the absolute value of a number.
         /// </summary>
-        public static float Abs(float value) { return (float)Math.Abs(value); }
+        public static float Abs(float value) { return Math.Abs(value); }
 
         /// <summary>
         /// Returns the smallest whole number that is greater than or equal to a number.
@@ -56,7 +56,7 @@ namespace TorvoTro.OFE
         /// <summary>
         /// Returns e raised to a specified power (e ^ toThePowerOf)
         /// </summary>
-        public static float Exp(float toThePowerOf) { return (float)Math.Exp((double)toThePowerOf); }
+        public static float Exp(float toThePowerOf) { return (float)Math.Exp(toThePowerOf); }
 
         /// <summary>
         /// Rounds a floating-point number *down* to an integer.
@@ -85,7 +85,7 @@ namespace TorvoTro.OFE
         /// <summary>
         /// Rounds a floating-point value to a specified decimal place, using the <a href="http://en.wikipedia.org/wiki/Rounding#Round-to-even_method">bankers' algorhythm</a>.
         /// </summary>
-        public static float Round(float value, int toDecimalPlace) { return (float)Math.Round((double)value, toDecimalPlace);
+        public static float Round(float value, int toDecimalPlace) { return (float)Math.Round(value, toDecimalPlace);
         }
 
         /// <summary>
@@ -103,37 +103,37 @@ namespace TorvoTro.OFE
         /// <summary>
         /// Gets the measure of the largest angle in a right triangle from the length of the three sides, in radians.
         /// </summary>
-        public static float Acos(float value) { return (float)Math.Acos((double)value); }
+        public static float Acos(float value) { return (float)Math.Acos(value); }
 
         /// <summary>
         /// Gets the measure of the smallest angle in a right triangle from the length of the three sides, in radians.
         /// </summary>
-        public static float Asin(float value) { return (float)Math.Asin((double)value); }
+        public static float Asin(float value) { return (float)Math.Asin(value); }
 
         /// <summary>
         /// Gets the angle, in radians, from the length of two sides.
         /// </summary>
-        public static float Atan(float value) { return (float)Math.Atan((double)value); }
+        public static float Atan(float value) { return (float)Math.Atan(value); }
 
         /// <summary>
         /// Gets the angle, in radians, from a point's position going *forward* (point1), and a circle's position (point2)
         /// </summary>
-        public static float Atan2(float value1, float value2) { return (float)Math.Atan2((double)value1, (double)value2); }
+        public static float Atan2(float value1, float value2) { return (float)Math.Atan2(value1, value2); }
 
         /// <summary>
         /// Returns the cosine (adjacent-over-hypotenuse) of an angle in radians.
         /// </summary>
-        public static float Cos(float angle) { return (float)Math.Cos((double)angle); }
+        public static float Cos(float angle) { return (float)Math.Cos(angle); }
 
         /// <summary>
         /// Returns the sine (opposite-over-hypotenuse) of an angle in radians.
         /// </summary>
-        public static float Sin(float angle) { return (float)Math.Sin((double)angle); }
+        public static float Sin(float angle) { return (float)Math.Sin(angle); }
 
         /// <summary>
         /// Returns the tangent (opposite-over-adjacent) of an angle in radians.
         /// </summary>
-        public static float Tan(float angle) { return (float)Math.Tan((double)angle); }
+        public static float Tan(float angle) { return (float)Math.Tan(angle); }
         #endregion
 
         #region Other Maths Junk
@@ -275,7 +275,7 @@ namespace TorvoTro.OFE
             foreach (float num in numbers)
             {
                 if (num > max)
-                    max = (float)num;
+                    max = num;
             }
             return max;
         }
@@ -291,9 +291,7 @@ namespace TorvoTro.OFE
             // time is clamped, so the result always lies between from and to. For example,
             // Lerp(10, 20, 1.5) gives 20.
             time = Clamp(time, 0f, 1f);
-            float diff = to - from;
-            float time_diff = diff * time;
-            return from + time_diff;
+            return from + (to - from) * time;
         }
         
         /// <summary>
@@ -376,7 +374,7 @@ namespace TorvoTro.OFE
         /// <summary>
         /// Converts degrees to radians.
         /// </summary>
-        public static float DegreesToRadians(float degrees) { return (float)((double)degrees * 0.017453292519943295); }
+        public static float DegreesToRadians(float degrees) { return (float)(degrees * 0.017453292519943295); }
         /// <summary>
         /// Converts degrees to revolutions.
         /// </summary>
@@ -384,11 +382,11 @@ namespace TorvoTro.OFE
         /// <summary>
         /// Converts radians to degrees.
         /// </summary>
-        public static float RadiansToDegrees(float radians) { return (float)((double)radians * 57.29577951308232); }
+        public static float RadiansToDegrees(float radians) { return (float)(radians * 57.29577951308232); }
         /// <summary>
         /// Converts radians to revolutions.
         /// </summary>
-        public static float RadiansToRevolutions(float radians) { return (float)((double)radians / (Math.PI * 2.0)); }
+        public static float RadiansToRevolutions(float radians) { return (float)(radians / (Math.PI * 2.0)); }
         /// <summary>
         /// Converts revolutions to degrees.
         /// </summary>
@@ -396,7 +394,7 @@ namespace TorvoTro.OFE
         /// <summary>
         /// Converts revolutions to radians.
         /// </summary>
-        public static float RevolutionsToRadians(float revolutions) { return (float)((double)revolutions * (Math.PI * 2.0)); }
+        public static float RevolutionsToRadians(float revolutions) { return (float)(revolutions * (Math.PI * 2.0)); }
         #endregion
 
         #region methods: wrap & more

@@ -312,7 +312,7 @@ namespace TorvoTro.OFE.Audio
                     for (i = 0; i < clip.Length; i++)
                     {
                         // ... convert the short to a float and store it in the clip.
-                        clip.Audio[i] = (float)BitConverter.ToInt16(data, i * 2) / 32767f;
+                        clip.Audio[i] = (float)BitConverter.ToInt16(data, i * 2) / short.MaxValue;
                     }
                 }
 

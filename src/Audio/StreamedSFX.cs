@@ -372,7 +372,7 @@ namespace TorvoTro.OFE.Audio
 
 			if (vorbisReader == null) return AudioClip.Empty;
 
-			myAudio = new AudioClip((int)Mather.Floor(buffer.SampleRate * bufferLength));
+			myAudio = new AudioClip(Mather.Floor(buffer.SampleRate * bufferLength));
 
 			int samplesRead;
 
@@ -380,7 +380,7 @@ namespace TorvoTro.OFE.Audio
 			{
 				try
 				{
-					samplesRead = vorbisReader.ReadSamples(myAudio.Audio, 0, (int)Mather.Floor(buffer.SampleRate * bufferLength));
+					samplesRead = vorbisReader.ReadSamples(myAudio.Audio, 0, Mather.Floor(buffer.SampleRate * bufferLength));
 				}
 				catch
 				{

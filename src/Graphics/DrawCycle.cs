@@ -367,7 +367,7 @@ namespace TorvoTro.OFE.Graphics
 			Core.fpsCounter++;
 			Core.fpsTimer += DateTime.Now.Ticks - Core.lastUpdate.Ticks;
 			Core.lastUpdate = DateTime.Now;
-			if(Core.fpsTimer >= 10000000)
+			if(Core.fpsTimer >= TimeSpan.TicksPerSecond)
 			{
 				Core.fpsTimer = TimeSpan.Zero.Ticks;
 				Core.fps = Core.fpsCounter;

@@ -99,8 +99,6 @@ namespace TorvoTro.OFE.Graphics
                 IsActive = true;
             }
 
-            Delegate d;
-
             // Handlers fire once when the counter reaches -1 or 1 and are then removed, so each
             // must be added again for the next fade.
             if (Mather.Approx(fader, -1))
@@ -115,8 +113,7 @@ namespace TorvoTro.OFE.Graphics
                     // Clear the handlers that fired; one added while they ran waits for the next fade.
                     foreach (Delegate dEvent in fired.GetInvocationList())
                     {
-                        d = (Delegate)dEvent;
-                        OnFadeOut -= (EventHandler)d;
+                        OnFadeOut -= (EventHandler)dEvent;
                     }
                 }
             }
@@ -130,8 +127,7 @@ namespace TorvoTro.OFE.Graphics
                     // Clear the handlers that fired; one added while they ran waits for the next fade.
                     foreach (Delegate dEvent in fired.GetInvocationList())
                     {
-                        d = (Delegate)dEvent;
-                        OnFadeIn -= (EventHandler)d;
+                        OnFadeIn -= (EventHandler)dEvent;
                     }
                 }
             }
@@ -145,7 +141,7 @@ namespace TorvoTro.OFE.Graphics
             // Fading in, opacity goes from (30-1)/30 down to 0; fading out, the curtain holds full
             // opacity at -1.
             if (fader > 0)
-                curtain.Opacity = (fader - 1f) / (float)fadeFrom;
+                curtain.Opacity = (fader - 1f) / fadeFrom;
             else if (Mather.Approx(fader, -1))
                 curtain.Opacity = 1;
             else if (fader < 0)

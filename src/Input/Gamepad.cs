@@ -123,7 +123,7 @@ namespace TorvoTro.OFE.Input
                     Exists = true;
                     NumberOfButtons = Core.glWindow.Joysticks[index - 1].Button.Count;
                     // Axes are paired two per stick, so for example 7 axes gives 3 sticks.
-                    NumberOfSticks = Core.glWindow.Joysticks[index - 1].Axis.Count / 2; ;
+                    NumberOfSticks = Core.glWindow.Joysticks[index - 1].Axis.Count / 2;
                     NumberOfAxes = Core.glWindow.Joysticks[index - 1].Axis.Count;
                     // The button arrays always have 24 slots whatever NumberOfButtons is, and
                     // Check only accepts button values 1 to 23.
@@ -528,8 +528,8 @@ namespace TorvoTro.OFE.Input
         // check the left stick magnitude (how far it's pressed away from the center/rest position)
         public float LeftStickMagnitude()
         {
-            float x = (float)Math.Abs(LeftStickX());
-            float y = (float)Math.Abs(LeftStickY());
+            float x = Math.Abs(LeftStickX());
+            float y = Math.Abs(LeftStickY());
             // The Abs calls above do not change the result, since each value is squared here.
             float magnitude = (float)Math.Sqrt(x * x + y * y);
 
@@ -568,8 +568,8 @@ namespace TorvoTro.OFE.Input
         // check the right stick magnitude (how far it's pressed away from the center/rest position)
         public float RightStickMagnitude()
         {
-            float x = (float)Math.Abs(RightStickX());
-            float y = (float)Math.Abs(RightStickY());
+            float x = Math.Abs(RightStickX());
+            float y = Math.Abs(RightStickY());
             float magnitude = (float)Math.Sqrt(x * x + y * y);
 
             if (Mather.Abs(magnitude) < DeadZone)
@@ -606,7 +606,7 @@ namespace TorvoTro.OFE.Input
                             // Axis 1 was already inverted in update, so this second inversion
                             // makes Y read positive when the stick is pushed up, in the usual
                             // screen-independent sense.
-                            returnValue = returnValue = AxisMagnitude(1) * -1;
+                            returnValue = AxisMagnitude(1) * -1;
                             break;
                     }
                     break;

@@ -71,12 +71,12 @@ namespace TorvoTro.OFE.Graphics.OFE2D
 			shape.Thickness = thickness;
 			if(fill != null)
 			{
-				shape.Fill = (Color?)fill;
+				shape.Fill = fill;
 			}
 
 			if(outline != null)
 			{
-				shape.Outline = (Color?)outline;
+				shape.Outline = outline;
 			}
 			shape.Opacity = opacity;
 			return shape;

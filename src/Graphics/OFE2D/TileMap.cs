@@ -353,7 +353,7 @@ namespace TorvoTro.OFE.Graphics
 				//Fetch the bounds of the map to draw...
 				CoordInt first = First;
 				// Last is inclusive, so one is added to make the loop bounds below exclusive.
-				CoordInt last = (CoordInt)(Last + CoordInt.One);
+				CoordInt last = Last + CoordInt.One;
 
 				//Calculate points in advance...
 				Coord[,] p1 = new Coord[Layout.GetLength(0), Layout.GetLength(1)];

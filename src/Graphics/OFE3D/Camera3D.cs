@@ -46,8 +46,8 @@ namespace TorvoTro.OFE.Graphics.OFE3D
 
             // Width / 2 is integer division, so odd widths lose half a pixel; at the left edge the
             // factor is -1 and at the centre 0.
-            float x = (Mather.Tan(Mather.DegreesToRadians(FieldOfView * .5f)) * (((float)coordinate.X / (Display.Width / 2)) - 1) * Display.AspectRatio);
-            float y = (Mather.Tan(Mather.DegreesToRadians(FieldOfView * .5f)) * (1 - ((float)coordinate.Y / (Display.Height / 2))));
+            float x = (Mather.Tan(Mather.DegreesToRadians(FieldOfView * .5f)) * ((coordinate.X / (Display.Width / 2)) - 1) * Display.AspectRatio);
+            float y = (Mather.Tan(Mather.DegreesToRadians(FieldOfView * .5f)) * (1 - (coordinate.Y / (Display.Height / 2))));
 
             Vector screen = new Vector(x * depth, y * depth, depth * -1);
 
@@ -55,9 +55,7 @@ namespace TorvoTro.OFE.Graphics.OFE3D
             // The look-at matrix is inverted to take the camera-space point back into world space.
             view = Matrix.Invert(view);
 
-            Vector final = Vector.Transform(screen, view);
-
-            return final;
+            return Vector.Transform(screen, view);
         }
     }
 }

@@ -57,11 +57,7 @@ namespace TorvoTro.OFE.Graphics.OFE3D
 				
 				foreach(var face in m.Polygons)
 				{
-					var vertices = new[] {
-						new Vector(copyPoints[face.V1].X, copyPoints[face.V1].Y, copyPoints[face.V1].Z),
-						new Vector(copyPoints[face.V2].X, copyPoints[face.V2].Y, copyPoints[face.V2].Z),
-						new Vector(copyPoints[face.V3].X, copyPoints[face.V3].Y, copyPoints[face.V3].Z)
-					};
+					var vertices = new[] { copyPoints[face.V1], copyPoints[face.V2], copyPoints[face.V3] };
 					
 					var e1 = vertices[1] - vertices[0];
 					var e2 = vertices[2] - vertices[0];
