@@ -8,7 +8,7 @@ namespace TorvoTro.OFE.Audio
 	public class Channel
 	{
 		/// <summary>
-		/// reserveCount and Reserve are not read by any of the code shown here.
+		/// reserveCount and Reserve are not read yet.
 		/// </summary>
 		private const int reserveCount = 4;
 		private bool isDisposed;
